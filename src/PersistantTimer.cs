@@ -100,7 +100,7 @@ namespace GameFramework.Timers
         public void SaveTimer()
         {
             // A stopped timer has nothing to save; its key was already deleted by Cancel.
-            if (RemainingTime < 0)
+            if (RemainingTime <= 0)
             {
                 return;
             }

@@ -16,6 +16,7 @@ namespace GameFramework.Timers
             foreach (var timerId in timerIds)
             {
                 var timer = new PersistantTimer(timerId);
+                timer.Triggered += OnTimerTriggered;
                 _allTimers.Add(timerId, timer);
             }
         }
@@ -24,9 +25,6 @@ namespace GameFramework.Timers
         {
             foreach (var timer in _allTimers.Values)
             {
-                // Subscribes on every call, so calling LoadAllTimers twice makes each trigger
-                // reach TimerTriggered twice.
-                timer.Triggered += OnTimerTriggered;
                 // A timer with no saved key is set to stopped; one already past its end triggers
                 // here.
                 timer.LoadTimer();

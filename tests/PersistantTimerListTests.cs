@@ -49,6 +49,30 @@ public class PersistantTimerListTests
     }
 
     [Fact]
+    public void LoadingAgainStillTriggersOnce()
+    {
+        var triggered = new List<string>();
+        var list = Create(triggered, false, "a");
+        list.LoadAllTimers();
+        list.StartTimer("a", 1);
+        Frame(list, 1);
+        Assert.Equal(new[] { "a" }, triggered);
+    }
+
+    [Fact]
+    public void TimerThatNeverRanSavesNothing()
+    {
+        PlayerPrefs.DeleteKey(Key("a"));
+        var timer = new PersistantTimer("a");
+        var triggered = new List<string>();
+        timer.Triggered += triggered.Add;
+        timer.SaveTimer();
+        Assert.False(PlayerPrefs.HasKey(Key("a")));
+        timer.LoadTimer();
+        Assert.Empty(triggered);
+    }
+
+    [Fact]
     public void RestartRestoresSavedTimers()
     {
         var first = Create(new List<string>(), false, "a", "b", "c");
