@@ -13,7 +13,10 @@ public class PersistantTimerListTests
     {
         foreach (var id in ids)
         {
-            if (!keep) PlayerPrefs.DeleteKey(Key(id));
+            if (!keep)
+            {
+                PlayerPrefs.DeleteKey(Key(id));
+            }
         }
         var list = new PersistantTimerList();
         list.CreateAllTimers(ids);
