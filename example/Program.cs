@@ -29,9 +29,10 @@ while ((line = Console.ReadLine()) != null)
             case "start": timers.StartTimer(words[1], int.Parse(words[2])); break;
             case "cancel": timers.CancelTimer(words[1]); break;
             case "wait":
+                var seconds = float.Parse(words[1]);
                 var clock = Stopwatch.StartNew();
                 var last = TimeSpan.Zero;
-                while (clock.Elapsed.TotalSeconds < float.Parse(words[1]))
+                while (clock.Elapsed.TotalSeconds < seconds)
                 {
                     Thread.Sleep(500);
                     Time.deltaTime = (float) (clock.Elapsed - last).TotalSeconds;
