@@ -76,9 +76,7 @@ namespace GameFramework.Timers
 
         private long Timestamp()
         {
-            var utcTime = DateTime.UtcNow;
-            var t = new TimeSpan(utcTime.Ticks);
-            return (long) t.TotalSeconds;
+            return (long) new TimeSpan(DateTime.UtcNow.Ticks).TotalSeconds;
         }
 
         private void Trigger()
