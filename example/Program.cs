@@ -35,8 +35,9 @@ while ((line = Console.ReadLine()) != null)
                 while (clock.Elapsed.TotalSeconds < seconds)
                 {
                     Thread.Sleep(500);
-                    Time.deltaTime = (float) (clock.Elapsed - last).TotalSeconds;
-                    last = clock.Elapsed;
+                    var now = clock.Elapsed;
+                    Time.deltaTime = (float) (now - last).TotalSeconds;
+                    last = now;
                     Send("Update");
                 }
                 break;
